@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+// Main Thread Execution Class
+/// <summary>
+/// This main thread worker allows you to enqueue tasks from other threads and have them run in the main unity thread.
+/// </summary>
+internal class UnityMainThread : MonoBehaviour
+{
+    /// <summary>
+    /// The last instance to wake is the one reached through this field.
+    /// </summary>
+    internal static UnityMainThread wkr;
+
+    Queue<System.Action> jobs = new Queue<System.Action>();
+
+    private void Awake()
+    {
+        wkr = this;
+    }
+
+    private void Update()
+    {
+        // Drains the whole queue each frame. Jobs enqueued by a running job also run in the same
+        // frame.
+        while (jobs.Count > 0)
+        {
+            jobs.Dequeue().Invoke();
+        }
+    }
+
+    internal void AddJob(System.Action newJob)
+    {
+        jobs.Enqueue(newJob);
+    }
+}
