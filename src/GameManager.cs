@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using AYellowpaper.SerializedCollections;
+using PellaNix;
 using PellaNix.Audio;
 using PellaNix.UI;
 using TMPro;

@@ -1,3 +1,4 @@
+using PellaNix;
 using PellaNix.Utilities;
 using System.Collections.Generic;
 using UnityEngine;

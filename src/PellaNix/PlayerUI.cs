@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using PellaNix.Events;
 namespace PellaNix
 {
     public class PlayerUI : MonoBehaviour

@@ -1,5 +1,4 @@
 using PellaNix.Audio;
-using PellaNix.Audio.AudioPlayers;
 using PellaNix.Localization;
 using System.Collections.Generic;
 using TMPro;

@@ -113,8 +113,8 @@ namespace PellaNix.Dialogue
 
         public void ShowTextBoxContainer(bool show, bool instant = false)
         {
-            // An overrideTime of 0 is passed on every show and hide of the text box.
-            textBoxPanel.Show(show, instant, false, overrideTime: 0);
+            // A tweenTime of 0 is passed on every show and hide of the text box.
+            textBoxPanel.Show(show, instant, false, tweenTime: 0);
         }
 
         public void EnableInputObjects(bool enable)

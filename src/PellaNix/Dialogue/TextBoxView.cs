@@ -1,5 +1,4 @@
 using Febucci.UI;
-using PellaNix.Input;
 using PellaNix.UI;
 using PellaNix.Utilities;
 using System;

@@ -51,7 +51,7 @@ namespace PellaNix.Dialogue{
         [YarnCommand("PlaySFX_Pitch")]
         public static void PlaySFX_Pitch(string name, float pitch){
             // Plays at the given pitch with dynamic pitch turned off.
-            SoundManager._Instance.PlaySFX(name, pitchMod: pitch, dynamicPitch: false);
+            SoundManager._Instance.PlaySFX(name, pitch: pitch, randomPitch: false);
         }
         #endregion SFX
 

@@ -1,4 +1,3 @@
-using PellaNix.Core;
 using UnityEngine;
 using AYellowpaper.SerializedCollections;
 

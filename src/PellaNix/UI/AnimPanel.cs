@@ -1,5 +1,4 @@
 using DG.Tweening;
-using PellaNix.Core;
 using PellaNix.Utilities;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using PellaNix.Save;
-using PellaNix.Core;
 using PellaNix.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -7,7 +6,6 @@ using UnityEngine.Localization.Settings;
 using UnityEngine.SceneManagement;
 using Cinemachine;
 using AYellowpaper.SerializedCollections;
-using UnityEngine.Rendering;
 using UnityEngine.Localization;
 
 namespace PellaNix.Utilities

@@ -278,6 +278,7 @@ namespace TORTALIN.Transitions
             if (sceneLoadConditions.ContainsKey(key))
             {
                 sceneLoadConditions[key] = value;
+                if (awaitingSceneConditions) CheckSceneConditions();
             }
         }
 

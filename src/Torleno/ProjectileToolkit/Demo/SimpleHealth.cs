@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace Torleno.ProjectileToolkit.Demo
+{
+    public class SimpleHealth : MonoBehaviour
+    {
+        public int MaxHealth = 100;
+    }
+}
