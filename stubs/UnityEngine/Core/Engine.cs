@@ -443,7 +443,7 @@ namespace UnityEngine
                 foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     bool ours = f.DeclaringType.Assembly == typeof(Engine).Assembly;
-                    if (!f.Attributes.HasFlag(FieldAttributes.NotSerialized) && (ours || f.IsPublic || f.IsDefined(typeof(SerializeField)))) yield return f;
+                    if ((f.Attributes & FieldAttributes.NotSerialized) == 0 && (ours || f.IsPublic || f.IsDefined(typeof(SerializeField)))) yield return f;
                 }
             }
         }

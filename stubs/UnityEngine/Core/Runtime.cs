@@ -152,23 +152,26 @@ namespace UnityEngine
     public static class Input
     {
         static readonly HashSet<string> held = new HashSet<string>();
+        static readonly HashSet<string> pressed = new HashSet<string>();
         static HashSet<string> previous = new HashSet<string>();
         static HashSet<string> down = new HashSet<string>();
         static readonly Dictionary<string, float> axes = new Dictionary<string, float>();
 
         public static Vector3 mousePosition { get; set; }
 
-        public static void Press(string button) => held.Add(button);
+        /// <summary>A new press: down on the next frame, even if it was held already.</summary>
+        public static void Press(string button) => pressed.Add(button);
         public static void Release(string button) => held.Remove(button);
-        public static void PressKey(KeyCode key) => held.Add("key:" + key);
+        public static void PressKey(KeyCode key) => Press("key:" + key);
         public static void ReleaseKey(KeyCode key) => held.Remove("key:" + key);
-        public static void PressMouse(int button) => held.Add("mouse:" + button);
+        public static void PressMouse(int button) => Press("mouse:" + button);
         public static void ReleaseMouse(int button) => held.Remove("mouse:" + button);
         public static void SetAxis(string axis, float value) => axes[axis] = value;
 
         public static void ReleaseAll()
         {
             held.Clear();
+            pressed.Clear();
             axes.Clear();
         }
 
@@ -179,7 +182,12 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int button) => down.Contains("mouse:" + button);
         public static bool anyKey => held.Count > 0;
 
-        internal static void BeginFrame() => down = new HashSet<string>(held.Except(previous));
+        internal static void BeginFrame()
+        {
+            held.UnionWith(pressed);
+            down = new HashSet<string>(held.Except(previous).Union(pressed));
+            pressed.Clear();
+        }
         internal static void EndFrame() => previous = new HashSet<string>(held);
 
         internal static void Reset()
