@@ -459,7 +459,7 @@ namespace UnityEngine
             if (map.TryGetValue(v, out var mapped)) return mapped;
             var t = v.GetType();
             if (v is Object || v is string || v is Delegate || t.IsValueType || depth > 8) return v;
-            if (v is UnityEventBase e) return e.Clone();
+            if (v is UnityEventBase e) return e.Clone(map);
             if (v is Array a)
             {
                 var na = Array.CreateInstance(t.GetElementType(), a.Length);
@@ -492,8 +492,13 @@ namespace UnityEngine
             if (depth > 6) return;
             foreach (var f in SerializedFields(type).Where(f => f.DeclaringType.Assembly != typeof(Engine).Assembly || f.IsPublic))
             {
-                if (f.GetValue(target) != null) continue;
                 var ft = f.FieldType;
+                var current = f.GetValue(target);
+                if (current != null)
+                {
+                    if (!ft.IsValueType && !(current is Object) && ft.IsDefined(typeof(SerializableAttribute), false)) InitSerialized(current, ft, depth + 1);
+                    continue;
+                }
                 object value = null;
                 if (ft == typeof(string)) value = "";
                 else if (ft.IsArray) value = Array.CreateInstance(ft.GetElementType(), 0);

@@ -18,10 +18,12 @@ namespace UnityEngine.Events
         protected IEnumerable<Delegate> Snapshot() => listeners.ToArray();
         public void RemoveAllListeners() => listeners.Clear();
 
-        internal UnityEventBase Clone()
+        /// <summary>A copy whose listeners on copied objects call the copies, as Instantiate gives.</summary>
+        internal UnityEventBase Clone(IDictionary<object, object> copies)
         {
             var copy = (UnityEventBase)MemberwiseClone();
-            copy.listeners = new List<Delegate>(listeners);
+            copy.listeners = listeners.ConvertAll(d => d.Target != null && copies.TryGetValue(d.Target, out var to)
+                ? Delegate.CreateDelegate(d.GetType(), to, d.Method) : d);
             return copy;
         }
     }
