@@ -9,9 +9,9 @@ namespace DG.Tweening
     public delegate void TweenCallback();
     public delegate void TweenCallback<in T>(T value);
 
+    /// <summary>OutQuad is the ease a tween takes when none is set.</summary>
     public enum Ease
     {
-        Unset,
         Linear,
         OutQuad
     }
@@ -61,7 +61,7 @@ namespace DG.Tweening
         void Advance(float dt)
         {
             elapsed += dt;
-            if (elapsed < delay) return;
+            if (elapsed < delay - 1e-4f) return;
             if (!started)
             {
                 started = true;
@@ -69,7 +69,7 @@ namespace DG.Tweening
                 onStart?.Invoke();
                 if (!active) return;
             }
-            float p = duration <= 0 ? 1 : Mathf.Clamp01((elapsed - delay) / duration);
+            float p = elapsed - delay >= duration - 1e-4f ? 1 : Mathf.Clamp01((elapsed - delay) / duration);
             apply(Eased(p));
             if (p >= 1 && active) Finish();
         }

@@ -40,14 +40,12 @@ namespace PellaNix.UI
 
         public void OnShowComplete()
         {
-            // Both show and hide complete with true, so the flag passed here does not tell them
-            // apart.
             CompleteTween(true, true);
         }
 
         public void OnHideComplete()
         {
-            CompleteTween(true, true);
+            CompleteTween(false, true);
         }
 
         public override bool CheckComponents()

@@ -5,7 +5,7 @@ namespace UnityEngine.UI
 {
     public class Graphic : MonoBehaviour
     {
-        Tween fade;
+        [System.NonSerialized] Tween fade;
 
         public virtual Color color { get; set; } = Color.white;
 
