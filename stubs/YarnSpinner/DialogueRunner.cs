@@ -131,7 +131,8 @@ namespace Yarn.Unity
         /// <summary>Ends the running dialogue as its end would: DialogueComplete, then onDialogueComplete.</summary>
         public void Stop()
         {
-            if (waiting != null) StopCoroutine(waiting);
+            StopCoroutine(waiting);
+            waiting = null;
             if (IsDialogueRunning) End();
         }
 
