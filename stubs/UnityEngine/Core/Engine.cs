@@ -375,11 +375,6 @@ namespace UnityEngine
             foreach (var co in coroutines) if (co.owner == owner && co.root == routine) co.done = true;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (var co in coroutines) if (co.owner == owner) co.done = true;
-        }
-
         // ---- instantiation and serialized fields ----
 
         internal static T Instantiate<T>(T original, Vector3? position, Quaternion? rotation, Transform parent, bool world) where T : Object
@@ -416,7 +411,6 @@ namespace UnityEngine
             {
                 go.AddComponent<RectTransform>();
                 ((RectTransform)go.transform).anchoredPosition = rect.anchoredPosition;
-                ((RectTransform)go.transform).sizeDelta = rect.sizeDelta;
             }
             go.transform.localPosition = source.transform.localPosition;
             go.transform.localRotation = source.transform.localRotation;

@@ -30,7 +30,6 @@ namespace UnityEngine
         static System.Random rng = new System.Random();
 
         public static void InitState(int seed) => rng = new System.Random(seed);
-        public static float value => (float)rng.NextDouble();
         /// <summary>Both ends included.</summary>
         public static float Range(float min, float max) => min + (float)(rng.Next(0, (1 << 24) + 1) / (double)(1 << 24)) * (max - min);
         /// <summary>The maximum is excluded.</summary>
@@ -48,7 +47,6 @@ namespace UnityEngine
 
         public static string version { get; set; } = "1.0";
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
-        public static bool isPlaying => true;
         /// <summary>Set by Quit, for the host to read.</summary>
         public static bool QuitRequested { get; set; }
 
@@ -122,7 +120,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) => Put(key, value);
         public static void SetFloat(string key, float value) => Put(key, value);
         public static void SetString(string key, string value) => Put(key, value);
-        public static bool HasKey(string key) => Data.ContainsKey(key);
 
         public static void DeleteKey(string key)
         {
@@ -238,7 +235,6 @@ namespace UnityEngine
         public void SetBool(string name, bool value) => parameters[name] = value;
         public bool GetBool(string name) => Get<bool>(name);
         public void SetInteger(string name, int value) => parameters[name] = value;
-        public int GetInteger(string name) => Get<int>(name);
 
         public void SetTrigger(string name)
         {
@@ -246,7 +242,6 @@ namespace UnityEngine
             triggerCounts[name] = TriggerCount(name) + 1;
         }
 
-        public void ResetTrigger(string name) => parameters[name] = false;
         public bool IsTriggerSet(string name) => Get<bool>(name);
         public int TriggerCount(string name) => triggerCounts.TryGetValue(name, out var n) ? n : 0;
 

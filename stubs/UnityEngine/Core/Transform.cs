@@ -43,7 +43,6 @@ namespace UnityEngine
         }
 
         public Transform root => parentField == null ? this : parentField.root;
-        public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
 
         public void SetParent(Transform p, bool worldPositionStays = true)
@@ -97,8 +96,6 @@ namespace UnityEngine
             return new Vector3(v.x / localScale.x, v.y / localScale.y, v.z / localScale.z);
         }
 
-        public Vector3 TransformDirection(Vector3 d) => rotation * d;
-
         public Vector3 position
         {
             get => parentField == null ? localPosition : parentField.TransformPoint(localPosition);
@@ -141,6 +138,5 @@ namespace UnityEngine
     public class RectTransform : Transform
     {
         public Vector2 anchoredPosition { get; set; }
-        public Vector2 sizeDelta { get; set; }
     }
 }
