@@ -24,14 +24,18 @@ public static class ES3
 
     public static object Load(string key)
     {
-        JsonObject file = ReadFile();
-        if (file[key] is not JsonObject entry) throw new KeyNotFoundException($"Key \"{key}\" was not found in {FilePath}");
-        return FromNode(entry["value"], Type.GetType((string)entry["type"], true));
+        if (ReadFile()[key] is not JsonObject entry) throw new KeyNotFoundException($"Key \"{key}\" was not found in {FilePath}");
+        return Value(entry);
     }
 
     public static T Load<T>(string key, T defaultValue)
     {
-        return KeyExists(key) ? (T)Load(key) : defaultValue;
+        return ReadFile()[key] is JsonObject entry ? (T)Value(entry) : defaultValue;
+    }
+
+    static object Value(JsonObject entry)
+    {
+        return FromNode(entry["value"], Type.GetType((string)entry["type"], true));
     }
 
     public static bool KeyExists(string key)

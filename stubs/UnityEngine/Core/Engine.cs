@@ -77,6 +77,7 @@ namespace UnityEngine
         static readonly List<Object> toDestroy = new List<Object>();
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
         static readonly Dictionary<(Type, string), MethodInfo[]> methods = new Dictionary<(Type, string), MethodInfo[]>();
+        static readonly Dictionary<Type, int> orders = new Dictionary<Type, int>();
         static int building;
         static int buildScene;
 
@@ -198,7 +199,12 @@ namespace UnityEngine
 
         static bool Alive(Component c) => !c.destroyed && c.IsEnabled && !c.gameObject.pendingDestroy && c.gameObject.activeInHierarchy;
 
-        static int Order(Component c) => c.GetType().GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+        static int Order(Component c)
+        {
+            var type = c.GetType();
+            if (!orders.TryGetValue(type, out int order)) orders[type] = order = type.GetCustomAttribute<DefaultExecutionOrder>()?.order ?? 0;
+            return order;
+        }
 
         internal static void Created(GameObject go)
         {
@@ -259,8 +265,6 @@ namespace UnityEngine
             foreach (var c in comps.Where(c => !c.gameObject.activeInHierarchy)) Disable(c);
             foreach (var co in coroutines) if (!co.owner || !co.owner.gameObject.activeInHierarchy) co.done = true;
         }
-
-        internal static void Reparented(GameObject go, bool before) => ActiveChanged(go, before);
 
         internal static void EnabledChanged(Behaviour b)
         {

@@ -61,7 +61,7 @@ namespace UnityEngine
                 var ps = p == null ? Vector3.one : p.lossyScale;
                 localScale = new Vector3(scale.x / ps.x, scale.y / ps.y, scale.z / ps.z);
             }
-            Engine.Reparented(gameObject, before);
+            Engine.ActiveChanged(gameObject, before);
         }
 
         public void SetAsLastSibling()
