@@ -421,6 +421,6 @@ public class DialogueViewsAndCommandsTests
         s.Next(0.3f);
         Assert.False(TransitionManager._instance.loadingScene);
         Engine.Run(0.3f);
-        Assert.True(TransitionManager._instance.loadingScene);
+        Assert.Equal("Menu", TransitionManager._instance.CurrentSceneName);
     }
 }

@@ -141,10 +141,10 @@ public class SceneTransitionTests
         Start();
 
         tm.GoToScene("Battle", "none");
-        tm.CompleteSceneLoad();
         Engine.Run(0.1f);
 
         Assert.Equal("Battle", tm.CurrentSceneName);
+        Assert.False(tm.loadingScene);
         Assert.Equal(0f, Fade.alpha);
         Assert.False(Fade.blocksRaycasts);
     }
@@ -165,6 +165,19 @@ public class SceneTransitionTests
         Assert.Equal(1f, Fade.alpha);
         tm.SetSceneLoadCondition("b");
         Engine.Run(1f);
+
+        Assert.Equal(0f, Fade.alpha);
+        Assert.False(tm.loadingScene);
+    }
+
+    [Fact]
+    public void LoadConditionsMetBeforeTheLoadRevealAtOnce()
+    {
+        Start();
+        tm.GoToScene("Battle");
+        tm.AddSceneLoadCondition("a");
+        tm.SetSceneLoadCondition("a");
+        Engine.Run(1.5f);
 
         Assert.Equal(0f, Fade.alpha);
         Assert.False(tm.loadingScene);

@@ -194,6 +194,7 @@ namespace TORTALIN.Transitions
             if (sceneLoadConditions.Count > 0)
             {
                 awaitingSceneConditions = true;
+                CheckSceneConditions();
             }
             else
             {
@@ -325,6 +326,7 @@ namespace TORTALIN.Transitions
                 switch (mode)
                 {
                     case Mode.None:
+                        TransitionManager._instance.CompleteSceneLoad();
                         break;
                     case Mode.Fade:
                         canvasGroup.blocksRaycasts = true;
@@ -352,6 +354,7 @@ namespace TORTALIN.Transitions
                 switch (mode)
                 {
                     case Mode.None:
+                        TransitionManager._instance.CompleteSceneChange();
                         break;
                     case Mode.Fade:
                         canvasGroup.DOFade(0, fadeTime).OnComplete(() =>
@@ -411,9 +414,6 @@ namespace TORTALIN.Transitions
 
         #endregion
 
-        /// <summary>
-        /// None triggers neither CompleteSceneLoad nor CompleteSceneChange.
-        /// </summary>
         public enum Mode { None, Fade, Animated }
     }
 }
