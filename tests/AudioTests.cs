@@ -96,7 +96,7 @@ public class AudioMusicTests : AudioBase
     {
         sm.PlayMusicAtTime("b", 30f);
         Assert.Equal(30f, Main.time);
-        Assert.Equal("none", sm.CurrentMusicClip);
+        Assert.Equal("b", sm.CurrentMusicClip);
         Engine.Run(1.1f);
 
         sm.PlayMusicInstant("a");
@@ -119,6 +119,24 @@ public class AudioMusicTests : AudioBase
         Assert.True(Music.IsPlaying());
         Engine.Run(0.6f);
         Assert.False(Music.IsPlaying());
+    }
+
+    [Fact]
+    public void ChangesDuringFades_KeepTheStartTimeAndTheNewTrack()
+    {
+        sm.PlayMusic("a");
+        Engine.Run(1.1f);
+        sm.StopMusic();
+        Engine.Run(0.5f);
+        sm.PlayMusicAtTime("b", 33f);
+        Assert.Equal(33f, Fade.time);
+        Engine.Run(0.6f);
+        Assert.Equal((true, false), (Fade.isPlaying, Main.isPlaying));
+
+        sm.PlayMusic("a");
+        sm.PlayMusic("b");
+        Engine.Run(1.1f);
+        Assert.Equal((true, false, 1f), (Fade.isPlaying, Main.isPlaying, Fade.volume));
     }
 
     [Fact]
@@ -300,5 +318,10 @@ public class AudioForwardTests : AudioBase
         Assert.InRange(Last.Pitch, 1.3f, 1.4f);
         bare.Play();
         Assert.Equal(3, AudioSource.Played.Count);
+        button.gameObject.SetActive(false);
+        button.gameObject.SetActive(true);
+        Engine.Run(0.1f);
+        button.OnPointerClick();
+        Assert.Equal(4, AudioSource.Played.Count);
     }
 }

@@ -188,6 +188,10 @@ public class UITests
         s.ShowValue(0.8f);
         Assert.Equal((0.8f, 0.5f), (ui.value, s.Value));
         Assert.Equal(new[] { "music" + 0.5f }, log);
+        s.gameObject.SetActive(false);
+        s.gameObject.SetActive(true);
+        ui.value = 0.2f;
+        Assert.Equal(0.2f, s.Value);
     }
 
     [Theory]

@@ -47,18 +47,21 @@ namespace PellaNix.Audio {
                 currentPlaying.volume = 0;
                 currentPlaying.DOFade(toVolume, fadeTime);
                 if (currentFade.isPlaying) {
-                    currentFade.DOFade(0, fadeTime).OnComplete(() => {
-                        currentFade.Stop();
+                    var fading = currentFade;
+                    fading.DOFade(0, fadeTime).OnComplete(() => {
+                        fading.Stop();
                     });
                 }
             } else {
+                // A source still fading out is stopped first, so the swapped-in source is idle and
+                // this recursive call takes the first branch.
+                currentFade.DOKill();
+                currentFade.Stop();
                 // Set fade -> playing, and playing -> fade
                 var temp = currentPlaying;
                 currentPlaying = currentFade;
                 currentFade = temp;
-                // The swapped-in source was idle, so this recursive call takes the first branch
-                // and does not recurse again; playbackStartTime is not passed on.
-                Play(audioRef, volumeScale, pitch, false, false);
+                Play(audioRef, volumeScale, pitch, false, false, playbackStartTime);
             }
         }
 
@@ -81,12 +84,15 @@ namespace PellaNix.Audio {
                     if (instant) {
                         currentFade.Stop();
                     } else {
-                        currentFade.DOFade(0, fadeTime).OnComplete(() => {
-                            currentFade.Stop();
+                        var fading = currentFade;
+                        fading.DOFade(0, fadeTime).OnComplete(() => {
+                            fading.Stop();
                         });
                     }
                 }
             } else {
+                currentFade.DOKill();
+                currentFade.Stop();
                 // Set fade -> playing, and playing -> fade
                 var temp = currentPlaying;
                 currentPlaying = currentFade;
@@ -104,8 +110,9 @@ namespace PellaNix.Audio {
         }
 
         public override void Stop() {
-            currentPlaying.DOFade(0, fadeTime).OnComplete(() => {
-                currentPlaying.Stop();
+            var playing = currentPlaying;
+            playing.DOFade(0, fadeTime).OnComplete(() => {
+                playing.Stop();
             });
         }
 

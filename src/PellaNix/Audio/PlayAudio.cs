@@ -12,7 +12,7 @@ namespace PellaNix.Audio {
 
         Button button;
         
-        void Start() {
+        void OnEnable() {
             button = GetComponent<Button>();
             // The null-conditional lets the component also sit on objects without a Button.
             button?.onClick.AddListener(Play);

@@ -85,8 +85,6 @@ namespace PellaNix.Audio {
 
         public void PlayMusic(string clip, float volumeScale = 1, float pitch = 1) {
             if (musicList.ContainsKey(clip)) {
-                // Name changes only here and in StopMusic, so timed and instant plays leave
-                // CurrentMusicClip as it was.
                 CurrentMusicClip = clip;
                 musicPlayer.Play(musicList[clip], volumeScale, pitch);
             }
@@ -98,12 +96,14 @@ namespace PellaNix.Audio {
 
         public void PlayMusicAtTime(string clip, float playbackStartTime) {
             if (musicList.ContainsKey(clip)) {
+                CurrentMusicClip = clip;
                 musicPlayer.Play(musicList[clip], 1f, 1f, false, false, playbackStartTime);
             }
         }
 
         public void PlayMusicInstant(string clip) {
             if (musicList.ContainsKey(clip)) {
+                CurrentMusicClip = clip;
                 musicPlayer.Play(musicList[clip], true);
             }
         }
@@ -144,7 +144,8 @@ namespace PellaNix.Audio {
         }
 
         public void PlaySFX(string clip) {
-            // These arguments bind to the min/max pitch overload, setting the range to exactly 1.
+            // These arguments bind to PlaySFX(string, float, float, bool): random pitch in the
+            // sfx player's current range.
             PlaySFX(clip, 1f, 1f, true);
         }
 

@@ -18,15 +18,11 @@ namespace PellaNix.UI
 
         public UnityEvent<string, float> onSliderValueChanged;
         
-        private void Awake()
+        private void OnEnable()
         {
             slider?.onValueChanged.AddListener(OnSliderChanged);
         }
 
-        /// <summary>
-        /// The listener is only added in Awake, so once this object is disabled and re-enabled it
-        /// stops reporting.
-        /// </summary>
         private void OnDisable()
         {
             slider?.onValueChanged.RemoveListener(OnSliderChanged);
