@@ -230,9 +230,12 @@ public class DialogueFlowTests
         ToOptions(s).M.ForceSelectOptions(3);
         Engine.Run(0.1f);
         Assert.False(s.Label.gameObject.activeSelf);
+        s.M.ForceSelectOptions(1);
+        Engine.Run(0.5f);
+        Assert.True(s.Box.ShowingOptions);
         s.Box.AutoSelectOption();
-        Engine.Run(0.1f);
-        Assert.Equal("Bob: Chose red", s.Label.text);
+        Engine.Run(0.5f);
+        Assert.Equal((0f, false, "Bob: Chose red"), (s.List.alpha, s.Box.ShowingOptions, s.Label.text));
     }
 
     [Theory]
@@ -281,7 +284,7 @@ public class DialogueViewsAndCommandsTests
     {
         TMP_Text name = null;
         Image face = null;
-        var s = new DialogueScene(setup: x =>
+        var s = new DialogueScene(Script + "\ntitle: N\n---\nRain.\n===", x =>
         {
             Sound();
             var cv = Add<CharacterView>("Chars");
@@ -306,6 +309,9 @@ public class DialogueViewsAndCommandsTests
         var tex = new Texture2D(1, 1);
         c.SetCharacterRawPortrait("bob", tex);
         Assert.Same(tex, bob.portrait.texture);
+        s.Finish();
+        s.Begin(1f, "N");
+        Assert.Equal(("Rain.", null), (s.Label.text, face.sprite));
     }
 
     [Fact]

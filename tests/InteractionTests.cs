@@ -104,7 +104,8 @@ public class InteractionTests : IDisposable
         var m = InteractionManager._Instance;
         m.CompleteInteraction();
         Assert.Equal(new[] { "r.post", "submit.post" }, log.GetRange(4, 2));
-        Assert.Null(m.currentInteraction.receiver);
+        m.CompleteInteraction();
+        Assert.Null(m.currentInteraction);
         Engine.RegisterScene("Assets/Scenes/Next.unity", () => { });
         SceneManager.LoadScene("Next");
         Engine.Step();
@@ -121,7 +122,7 @@ public class InteractionTests : IDisposable
         e.StartInteraction();
         e.Ready();
         InteractionManager._Instance.currentInteraction.Cancel();
-        Assert.Null(InteractionManager._Instance.currentInteraction.receiver);
+        Assert.Null(InteractionManager._Instance.currentInteraction);
         e.StartInteraction();
         e.Ready();
         Assert.DoesNotContain("r.interact", log);

@@ -82,6 +82,12 @@ public class UITests
         Assert.Equal((-50f, State.Fading, 1), ((float)Math.Round(p.rectTransform.anchoredPosition.y), p.state, log.Count));
         Engine.Run(0.5f);
         Assert.Equal((Vector2.zero, State.Visible), (p.rectTransform.anchoredPosition, p.state));
+        p.EventlessHideInstant();
+        p.Show();
+        Engine.Run(0.3f);
+        p.Hide();
+        Engine.Run(0.8f);
+        Assert.Equal((State.Fading, false), (p.state, p.canvasGroup.blocksRaycasts));
     }
 
     [Fact]
@@ -103,7 +109,7 @@ public class UITests
     [Fact]
     public void UIManagerRoutesById()
     {
-        TweenPanel a = Panel<TweenPanel>(), b = Panel<TweenPanel>();
+        TweenPanel a = Panel<TweenPanel>(), b = Panel<TweenPanel>(), c = null;
         UIManager m = null;
         TMP_Text score = null, go = null;
         Engine.Build(() =>
@@ -111,10 +117,12 @@ public class UITests
             m = Add<UIManager>();
             m.panels["a"] = new UIManager.PanelRef { panel = a, visibleOnStart = true };
             m.panels["b"] = new UIManager.PanelRef { panel = b };
+            m.panels["c"] = new UIManager.PanelRef { panel = c = Add<TweenPanel>(), visibleOnStart = true };
             m.labels["s"] = new UIManager.LabelRef { prefix = "Score", label = score = Add<TextMeshProUGUI>() };
             m.buttons["go"] = new UIManager.ButtonRef { button = Add<Button>(), prefix = "", label = go = Add<TextMeshProUGUI>() };
         });
         Assert.Equal(((1f, State.Visible, true), (0f, State.Hidden, false), 0), (Seen(a), Seen(b), log.Count));
+        Assert.Equal((1f, State.Visible, true), Seen(c));
         m.ShowPanel("b");
         m.TogglePanel("a");
         Engine.Run(0.5f);

@@ -85,7 +85,7 @@ namespace PellaNix.Dialogue {
             // The lookup runs only when the speaker differs from the current alias.
             if (dialogueLine.CharacterName != currentCharacter.alias)
             {
-                var character = characters.GetCharacter(dialogueLine.CharacterName);
+                characters.TryGetCharacter(dialogueLine.CharacterName, out var character);
                 currentCharacter = character;
             }
 

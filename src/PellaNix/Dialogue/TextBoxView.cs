@@ -473,7 +473,10 @@ namespace PellaNix.Dialogue {
 
             //if invalid option index, use current selected
             if (option < 0) option = currentOption;
-            OnOptionSelected(option);
+            // Selects through the option's view, as a click does; a hidden option's view is
+            // inactive and is ignored.
+            if (!optionViews[option].gameObject.activeSelf) return;
+            optionViews[option].OnOptionSelected(optionViews[option].Option);
         }
 
         public void SetCurrentOption(int option = -1)

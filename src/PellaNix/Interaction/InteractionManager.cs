@@ -27,9 +27,7 @@ namespace PellaNix.Interaction
         {
             currentInteraction.emitter.Cancel();
             currentInteraction.receiver.Cancel();
-            // Leaves an empty Interaction rather than null, so currentInteraction stays non-null
-            // after the first interaction is created.
-            currentInteraction = new Interaction();
+            currentInteraction = null;
         }
 
         private void Awake()

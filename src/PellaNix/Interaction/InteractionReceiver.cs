@@ -24,7 +24,8 @@ namespace PellaNix.Interaction
             // The id depends only on the emitter and the receiver, so two interactions between the
             // same pair share an id whatever their key.
             id = $"{e.GetInstanceID()}-{r.GetInstanceID()}";
-            e.SetInteraction(this); r.SetInteraction(this);
+            e.SetInteraction(this);
+            r.SetInteraction(this);
 
             // An instant receiver runs at once. Otherwise the emitter prepares first, and
             // readiness then advances through CheckIfReady.

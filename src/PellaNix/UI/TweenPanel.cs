@@ -39,6 +39,7 @@ namespace PellaNix.UI
             
             // Events are not raised here; they fire when the change actually starts, below.
             PrepareTween(show, false); // animation starts
+            tween?.Kill();
             
             switch (mode)
             {
@@ -54,8 +55,6 @@ namespace PellaNix.UI
                     }
                     else
                     {
-                        // The previous tween is not killed, so a quick show then hide runs both
-                        // and the later completion wins.
                         tween = canvasGroup
                             .DOFade(show ? 1 : 0, tweenTime)
                             .SetEase(ease)

@@ -101,7 +101,7 @@ namespace PellaNix.UI
             foreach (var panel in panels.Values)
             {
                 // Null panels are logged and skipped so one bad entry does not stop the rest.
-                if(panel.panel != null) panel.panel.EventlessShowInstant(panel.visibleOnStart);
+                if(panel.panel != null && panel.panel.CheckComponents()) panel.panel.EventlessShowInstant(panel.visibleOnStart);
                 else Debug.LogError("Invalid panel; skipping.");
             }
         }
