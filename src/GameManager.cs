@@ -53,7 +53,7 @@ public class GameManager : MonoBehaviour
     void Initialize()
     {
         // Every configured player starts active. UI is linked only for keys that are also in
-        // playerUI, and before the player's Initialize.
+        // playerUI, before the player's Initialize, and set up from the player after it.
         foreach (var player in players)
         {
             activePlayers.Add(player.Value);
@@ -61,10 +61,10 @@ public class GameManager : MonoBehaviour
             if (playerUI.ContainsKey(player.Key))
             {
                 player.Value.SetUI(playerUI[player.Key]);
-                playerUI[player.Key].Setup(player.Value);
             }
 
             player.Value.Initialize();
+            if (playerUI.ContainsKey(player.Key)) playerUI[player.Key].Setup(player.Value);
         }
             
         // Runs after every player is added, so each target list holds all the other players.

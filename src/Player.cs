@@ -252,6 +252,7 @@ public class Player : MonoBehaviour
             // After a kill the target list is rebuilt and the index wrapped into the new range, so
             // a player whose target died points at another remaining opponent.
             currentTargetIndex %= targets.Count;
+            SelectTarget(currentTargetIndex);
         }
     }
 

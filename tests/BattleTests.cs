@@ -84,6 +84,10 @@ public class BattleStartTests : BattleBase
         }
         Assert.Equal("battle", h.Sound.CurrentMusicClip);
         Assert.Contains("battle", Sounds);
+        Engine.Reset();
+        Engine.Build(() => (h = BattleScene.Build()).Players[0].BaseHealth = 6);
+        Engine.Step();
+        Assert.Equal(1f, Fill(h.UIs[0], "HealthBar"));
     }
 
     [Fact]
@@ -112,6 +116,7 @@ public class BattleStartTests : BattleBase
         Assert.False(F<Transform>(Green, "Indicator").gameObject.activeSelf);
         Assert.Equal(new[] { Red }, Blue.targets);
         Assert.Same(Red, Blue.CurrentTarget);
+        Assert.Equal(Red.MainColor, F<Transform>(Blue, "Indicator").GetComponent<SpriteRenderer>().color);
         Assert.Equal(new[] { Blue }, Red.targets);
         Assert.Equal(0f, h.Game.winnerPanel.canvasGroup.alpha);
 
