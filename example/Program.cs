@@ -15,6 +15,8 @@ public static class Program
     const float ThrowRelease = 0.25f;
 
     static readonly string[] redActions = { "Move", "Attack", "Run", "Roll", "ToggleTarget" };
+    static readonly string[] blueButtons = { "Attack", "Roll", "Run", "Target" };
+    static readonly string[] blueAxes = { "Horizontal", "Vertical" };
 
     public static void Main()
     {
@@ -31,6 +33,8 @@ public static class Program
             input.Event("ToggleTarget").AddListener(system.OnToggleTarget);
         });
         SceneManager.LoadScene("Battle");
+        // The engine runs a frame (Start gives the players their targets) before it reads input.
+        Engine.Step();
         var battle = BattleScene.Current;
         var red = battle.Players[1].GetComponent<PlayerInput>();
         var throwsSeen = battle.Players.ToDictionary(p => p, p => 0);
@@ -42,22 +46,41 @@ public static class Program
         {
             var parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (parts.Length == 0 || parts[0].StartsWith("#")) continue;
+            // The whole line is read before any of it is held, so a mistyped line is skipped.
+            var holds = new List<Action>();
             var performed = new List<string>();
-            foreach (string token in parts.Skip(1))
+            int frames;
+            try
             {
-                var pair = token.Split('=');
-                if (token.StartsWith("red."))
+                frames = (int)Math.Ceiling(Parse(parts[0]) / Engine.StepTime - 1e-3);
+                foreach (string token in parts.Skip(1))
                 {
-                    string action = pair[0].Substring(4);
-                    if (!redActions.Contains(action)) throw new FormatException("Unknown action: " + token);
-                    red.Perform(action, pair.Length > 1 ? ParseStick(pair[1]) : null);
-                    performed.Add(action);
+                    var pair = token.Split('=');
+                    if (token.StartsWith("red."))
+                    {
+                        string action = pair[0].Substring(4);
+                        if (!redActions.Contains(action)) throw new FormatException("unknown action " + token);
+                        object value = pair.Length > 1 ? ParseStick(pair[1]) : null;
+                        holds.Add(() => red.Perform(action, value));
+                        performed.Add(action);
+                    }
+                    else if (pair.Length > 1)
+                    {
+                        if (!blueAxes.Contains(pair[0])) throw new FormatException("unknown axis " + pair[0]);
+                        float value = Parse(pair[1]);
+                        holds.Add(() => Input.SetAxis(pair[0], value));
+                    }
+                    else if (blueButtons.Contains(token)) holds.Add(() => Input.Press(token));
+                    else throw new FormatException("unknown button " + token);
                 }
-                else if (pair.Length > 1) Input.SetAxis(pair[0], Parse(pair[1]));
-                else Input.Press(token);
+            }
+            catch (FormatException e)
+            {
+                Console.WriteLine($"Skipped \"{line}\": {e.Message}");
+                continue;
             }
 
-            int frames = (int)Math.Ceiling(Parse(parts[0]) / Engine.StepTime - 1e-3);
+            holds.ForEach(hold => hold());
             for (int i = 0; i < frames; i++)
             {
                 Engine.Step();
@@ -89,11 +112,13 @@ public static class Program
         }
     }
 
-    static float Parse(string s) => float.Parse(s, CultureInfo.InvariantCulture);
+    static float Parse(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float f)
+        ? f : throw new FormatException("not a number: " + s);
 
     static object ParseStick(string s)
     {
         var xy = s.Split(',');
+        if (xy.Length != 2) throw new FormatException("not x,y: " + s);
         return new Vector2(Parse(xy[0]), Parse(xy[1]));
     }
 }
