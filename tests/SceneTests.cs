@@ -165,21 +165,16 @@ public class SceneTransitionTests
         Assert.Equal(1f, Fade.alpha);
         tm.SetSceneLoadCondition("b");
         Engine.Run(1f);
-
         Assert.Equal(0f, Fade.alpha);
         Assert.False(tm.loadingScene);
-    }
 
-    [Fact]
-    public void LoadConditionsMetBeforeTheLoadRevealAtOnce()
-    {
-        Start();
-        tm.GoToScene("Battle");
+        // Conditions met before the new scene loads reveal it at once.
+        tm.GoToScene("Menu");
         tm.AddSceneLoadCondition("a");
         tm.SetSceneLoadCondition("a");
         Engine.Run(1.5f);
 
-        Assert.Equal(0f, Fade.alpha);
+        Assert.Equal(("Menu", 0f), (tm.CurrentSceneName, Fade.alpha));
         Assert.False(tm.loadingScene);
     }
 
