@@ -264,11 +264,13 @@ public class UITests
         var e = new EmissionColor { renderer = Add<MeshRenderer>(), sourceMaterial = source };
         e.Init();
         float start = e.intensity;
-        e.TweenValue(1f, 1f);
+        e.TweenValue(start + 1f, 1f);
+        Engine.Step();
+        Assert.Equal(0.5f, e.renderer.materials[0].GetColor("_EmissionColor").r, 1);
         Engine.Run(0.5f);
         Assert.Equal(start, e.intensity);
         Engine.Run(0.5f);
-        Assert.Equal((new Color(1f, 0.5f, 0f, 1f), 1f), (e.renderer.materials[0].GetColor("_EmissionColor"), e.intensity));
+        Assert.Equal((new Color(1f, 0.5f, 0f, 1f), start + 1f), (e.renderer.materials[0].GetColor("_EmissionColor"), e.intensity));
     }
 
     [Fact]

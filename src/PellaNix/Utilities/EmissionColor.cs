@@ -24,17 +24,22 @@ namespace PellaNix.Utilities
         public void Init()
         {
             material = new Material(sourceMaterial);
-            renderer.materials[0] = material;
+            renderer.material = material;
 
             color = material.GetColor(emissionKey);
 
             // Example: a max component of 191/255 gives log2(1) = 0; double that component gives
             // 1.
             intensity = Mathf.Log(255f / (k_MaxByteForOverexposedColor / color.maxColorComponent)) / Mathf.Log(2f);
+            // color keeps the base colour at intensity 0, so SetValue(intensity) gives back the source;
+            // black has no base colour and stays black.
+            float factor = Mathf.Pow(2, -intensity);
+            if (color.maxColorComponent > 0) color = new Color(color.r * factor, color.g * factor, color.b * factor, color.a);
         }
 
         /// <summary>
-        /// Scales the colour read in Init by 2^value: 0 keeps it, 1 doubles it, -1 halves it.
+        /// Scales the base colour by 2^value: the intensity read in Init keeps the source colour, one more
+        /// doubles it, one less halves it.
         /// </summary>
         public void SetValue(float value, bool applyValue = false)
         {

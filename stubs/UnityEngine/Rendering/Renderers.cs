@@ -41,7 +41,7 @@ namespace UnityEngine
             set => sharedMaterial = value;
         }
 
-        /// <summary>The renderer's own copies, made on first read; writing an element replaces that material.</summary>
+        /// <summary>A new array of the renderer's own copies, made on first read; writing an element changes nothing.</summary>
         public Material[] materials
         {
             get
@@ -56,7 +56,7 @@ namespace UnityEngine
                         own.Add(sharedMaterials[i]);
                     }
                 }
-                return sharedMaterials;
+                return (Material[])sharedMaterials.Clone();
             }
             set => sharedMaterials = value;
         }
