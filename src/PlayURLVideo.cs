@@ -30,10 +30,9 @@ public class PlayURLVideo : MonoBehaviour
         if (playOnStart)
         {
             videoPlayer.Prepare();
+            // PlayVideo is also scheduled, so playback starts even if preparing fails.
+            Utilities.Delay(1.5f, () => PlayVideo(videoPlayer));
         }
-
-        // PlayVideo is also scheduled from here, so playback can start with playOnStart off.
-        Utilities.Delay(1.5f, () => PlayVideo(videoPlayer));
     }
 
     void PlayVideo(VideoPlayer player)

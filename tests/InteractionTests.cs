@@ -85,6 +85,10 @@ public class InteractionTests : IDisposable
         e.Raycast(Vector3.zero, Vector3.forward);
         Assert.Null(e.currentTarget);
         Assert.Equal(new[] { "b.select", "b.deselect", "a.select", "a.deselect" }, log);
+        e.transform.rotation = Quaternion.Euler(0, 0, 90);
+        var c = Receiver("c", new Vector3(0, 1, 5));
+        e.Raycast(Vector3.zero, Vector3.forward);
+        Assert.Same(c, e.currentTarget);
     }
 
     [Fact]
@@ -329,7 +333,7 @@ public class InteractionTests : IDisposable
         Assert.Equal(new[] { "enter", "exit", "enter", "exit", "exit" }, log);
     }
 
-    VideoPlayer Video(string name)
+    VideoPlayer Video(string name, bool onStart = true)
     {
         VideoPlayer player = null;
         Engine.Build(() =>
@@ -337,7 +341,7 @@ public class InteractionTests : IDisposable
             new GameObject("utilities").AddComponent<UtilityManager>();
             var v = new GameObject("video").AddComponent<PlayURLVideo>();
             Engine.Set(v, "videoName", name);
-            Engine.Set(v, "playOnStart", true);
+            Engine.Set(v, "playOnStart", onStart);
             On(v.onVideoStarted, "started");
             On(v.onVideoError, "error");
             player = v.GetComponent<VideoPlayer>();
@@ -355,6 +359,12 @@ public class InteractionTests : IDisposable
         Assert.True(player.isPlaying);
         Engine.Run(2f);
         Assert.Equal(new[] { "started" }, log);
+        var idle = Video("intro.mp4", false);
+        Engine.Run(2f);
+        Assert.False(idle.isPlaying);
+        idle.Prepare();
+        Engine.Step();
+        Assert.True(idle.isPlaying);
     }
 
     [Fact]

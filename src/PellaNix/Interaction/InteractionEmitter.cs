@@ -84,11 +84,11 @@ namespace PellaNix.Interaction
             InteractionReceiver r = null;
 
             // Stops at the first ray that hits a receiver, so the lowest and leftmost grid
-            // position wins. The grid offsets are in world X/Y, not along transform.right/up.
+            // position wins. The grid offsets run along transform.right/up, as the corner shift does.
             for (int vy = 0; vy < raycastCount.x && r == null; vy++)
                 for (int hy = 0; hy < raycastCount.y && r == null; hy++)
                 {
-                    r = Cast(origin + new Vector3(raycastDelta.x * vy, raycastDelta.y * hy), direction, rayTime);
+                    r = Cast(origin + transform.right * (raycastDelta.x * vy) + transform.up * (raycastDelta.y * hy), direction, rayTime);
                 }
 
             // Called even when nothing was hit, so the previous target gets deselected.
@@ -126,7 +126,7 @@ namespace PellaNix.Interaction
         private void CheckManager()
         {
             if (InteractionManager._Instance != null) return;
-            Instantiate(new GameObject(), Vector3.zero, Quaternion.identity).AddComponent<InteractionManager>();
+            new GameObject().AddComponent<InteractionManager>();
         }
 
         /// <summary>
