@@ -150,14 +150,14 @@ public class DialogueFlowTests
         Console.SetOut(old);
         Assert.Matches("(?s)Dialogue started.*Dialogue ended", log.ToString());
         int ends = 0;
-        s.M.AddDialogueEndListener(() => ends++);
+        s.M.AddDialogueEndListener(() => { ends++; s.M.StartDialogue("Other"); s.M.AddDialogueEndListener(() => ends += 10); });
         s.M.StartUnskippableDialogue("Other");
         Assert.False(s.Inputs.activeSelf);
         s.Finish();
         Assert.True(s.Inputs.activeSelf);
         s.M.StartDialogue("Other");
         s.Finish();
-        Assert.Equal(1, ends);
+        Assert.Equal(11, ends);
     }
 
     [Fact]
@@ -223,6 +223,7 @@ public class DialogueFlowTests
         Assert.Equal((false, true, "Bob: Pick one"), (s.Label.gameObject.activeSelf, s.Options.activeSelf, s.Prev.text));
         Assert.Same(all[0], Selectable.currentSelected);
         Assert.True(all[0].navigation.selectOnUp == all[2] && all[2].navigation.selectOnDown == all[0]);
+        Assert.True(all[0].navigation.selectOnDown == all[2] && all[2].navigation.selectOnUp == all[0]);
         all[2].OnOptionSelected(all[2].Option);
         Engine.Run(0.5f);
         Assert.Equal((0f, "Bob: Chose green"), (s.List.alpha, s.Label.text));

@@ -241,9 +241,11 @@ namespace PellaNix.Dialogue
 
         private void OnDialogueEnded()
         {
-            // Cleared after invoking, so each listener fires for one dialogue only.
-            onDialogueEnd?.Invoke();
+            // Cleared before invoking, so each listener fires for one dialogue only and a listener
+            // added while they run waits for the next end.
+            var listeners = onDialogueEnd;
             onDialogueEnd = null;
+            listeners?.Invoke();
 
             Debug.Log("Dialogue ended");
             EnableInputObjects(true);

@@ -226,6 +226,15 @@ namespace PellaNix.Dialogue {
                 return optionView;
             }
 
+            // The nearest shown option from index in the step's direction, wrapping around, so
+            // navigation skips hidden options.
+            OptionView ShownOption(int index, int step)
+            {
+                do index = (index + step + dialogueOptions.Length) % dialogueOptions.Length;
+                while (!dialogueOptions[index].IsAvailable && !showUnavailableOptions);
+                return optionViews[index];
+            }
+
             // Clear out all the option views, as the game may have left
             // some over from last time.
             foreach (var optionView in optionViews)
@@ -259,26 +268,26 @@ namespace PellaNix.Dialogue {
                 //add navigation based on amount and position based options
                 if (optionIndex == 0)
                 {
-                    // The first option wraps: up and left go to the last option. With one option,
-                    // (0+1)%1 = 0 and Length-1 = 0, so it points to itself.
+                    // The first option wraps: up and left go to the last shown option. With one
+                    // shown option, it points to itself.
                     optionView.navigation = new Navigation
                     {
-                        selectOnUp = optionViews[dialogueOptions.Length - 1],
-                        selectOnDown = optionViews[(optionIndex + 1) % dialogueOptions.Length],
-                        selectOnLeft = optionViews[dialogueOptions.Length - 1],
-                        selectOnRight = optionViews[(optionIndex + 1) % dialogueOptions.Length],
+                        selectOnUp = ShownOption(optionIndex, -1),
+                        selectOnDown = ShownOption(optionIndex, 1),
+                        selectOnLeft = ShownOption(optionIndex, -1),
+                        selectOnRight = ShownOption(optionIndex, 1),
                         mode = Navigation.Mode.Explicit
                     };
                 }
                 else if (optionIndex == dialogueOptions.Length - 1)
                 {
-                    // The last option wraps down and right to the first.
+                    // The last option wraps down and right to the first shown option.
                     optionView.navigation = new Navigation
                     {
-                        selectOnUp = optionViews[optionIndex - 1],
-                        selectOnDown = optionViews[0],
-                        selectOnLeft = optionViews[optionIndex - 1],
-                        selectOnRight = optionViews[0],
+                        selectOnUp = ShownOption(optionIndex, -1),
+                        selectOnDown = ShownOption(optionIndex, 1),
+                        selectOnLeft = ShownOption(optionIndex, -1),
+                        selectOnRight = ShownOption(optionIndex, 1),
                         mode = Navigation.Mode.Explicit
                     };
                 }
@@ -286,10 +295,10 @@ namespace PellaNix.Dialogue {
                 {
                     optionView.navigation = new Navigation
                     {
-                        selectOnUp = optionViews[optionIndex - 1],
-                        selectOnDown = optionViews[optionIndex + 1],
-                        selectOnLeft = optionViews[optionIndex - 1],
-                        selectOnRight = optionViews[optionIndex + 1],
+                        selectOnUp = ShownOption(optionIndex, -1),
+                        selectOnDown = ShownOption(optionIndex, 1),
+                        selectOnLeft = ShownOption(optionIndex, -1),
+                        selectOnRight = ShownOption(optionIndex, 1),
                         mode = Navigation.Mode.Explicit
                     };
                 }
