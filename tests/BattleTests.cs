@@ -207,6 +207,8 @@ public class BattleThrowTests : BattleBase
     public void Throw_SpawnsBalloonAtAnchorThatReachesTargetAfterThrowTime()
     {
         Red.Collider.enabled = false;
+        h.UIs[0].gameObject.SetActive(false);
+        h.UIs[0].gameObject.SetActive(true);
         Blue.Action();
         Blue.Action();
         Assert.Equal(1, Anim(Blue).TriggerCount("Throw"));

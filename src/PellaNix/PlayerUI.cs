@@ -33,6 +33,12 @@ namespace PellaNix
             setupComplete = true;
         }
 
+        private void OnEnable()
+        {
+            // After a disable, Setup runs again: the bars catch up and the handlers subscribe again.
+            if (setupComplete) Setup(Owner);
+        }
+
         private void OnDisable()
         {
             // Without Setup, Owner is null and nothing was subscribed.
