@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Collections.Concurrent;
 using UnityEngine;
 
 // Main Thread Execution Class
@@ -12,7 +12,7 @@ internal class UnityMainThread : MonoBehaviour
     /// </summary>
     internal static UnityMainThread wkr;
 
-    Queue<System.Action> jobs = new Queue<System.Action>();
+    ConcurrentQueue<System.Action> jobs = new ConcurrentQueue<System.Action>();
 
     private void Awake()
     {
@@ -23,9 +23,9 @@ internal class UnityMainThread : MonoBehaviour
     {
         // Drains the whole queue each frame. Jobs enqueued by a running job also run in the same
         // frame.
-        while (jobs.Count > 0)
+        while (jobs.TryDequeue(out System.Action job))
         {
-            jobs.Dequeue().Invoke();
+            job.Invoke();
         }
     }
 

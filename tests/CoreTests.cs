@@ -108,6 +108,11 @@ public class CoreTests
 
         Engine.Step();
         Assert.Equal(new[] { 1, 2 }, ran);
+        int n = 0;
+        var worker = Task.Run(() => { for (int i = 0; i < 200000; i++) UnityMainThread.wkr.AddJob(() => n++); });
+        while (!worker.IsCompleted) Engine.Step();
+        Engine.Step();
+        Assert.Equal(200000, n);
     }
 
     [Fact]
