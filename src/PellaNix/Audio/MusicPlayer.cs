@@ -130,7 +130,7 @@ namespace PellaNix.Audio {
         /// </summary>
         public override void SetVolume(float value) {
             volume = value;
-            currentPlaying.volume = value;
+            currentPlaying.volume = currentAudioRef == null ? value : value * currentVolumeScale * currentAudioRef.baseVolume;
         }
 
         public override void Mute(bool mute) {

@@ -23,10 +23,11 @@ namespace PellaNix.Audio {
         }
 
         /// <summary>
-        /// Always asks for random pitch, so the sfx player's current pitch range is used.
+        /// Always asks for random pitch, so the sfx player's current pitch range is used; with the
+        /// player's random pitch off, pitch is used.
         /// </summary>
         public void Play() {
-            SoundManager._Instance.PlaySFX(clipName, volumeScale, 1f, true);
+            SoundManager._Instance.PlaySFX(clipName, volumeScale, pitch, true);
         }
     }
 }

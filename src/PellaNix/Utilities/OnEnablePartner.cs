@@ -38,7 +38,8 @@ namespace PellaNix.Utilities
             {
                 foreach (var item in partners)
                 {
-                    item.SetActive(false);
+                    // A partner destroyed first, as a scene unloads, is skipped.
+                    if (item != null) item.SetActive(false);
                 }
 
                 onEnabled?.Invoke(false);
