@@ -41,7 +41,6 @@ public class CharacterSwitcher : MonoBehaviour
 
         ++index;
         Debug.Log(index);
-        GameObject player = players[index];
 
         manager.playerPrefab = players[index];
     }

@@ -85,7 +85,7 @@ namespace PellaNix.UI
 
 		public void CloseIn(Vector3 point, float scale = -1, float time = -1, float holdTime = -1)
 		{
-			Vector2 screenPoint = (Vector2)eventCamera.WorldToScreenPoint(point);						//convert world pos to screen pos
+			Vector2 screenPoint = eventCamera.WorldToScreenPoint(point);						//convert world pos to screen pos
 			// anchoredPosition is measured from the screen centre, so the iris must be
 			// centre-anchored on a full-screen canvas. For example, on a 1920x1080 screen, a point
 			// at (960,540) becomes (0,0).
@@ -104,7 +104,7 @@ namespace PellaNix.UI
 
 		public void OpenOut(Vector3 point, float scale = -1, float time = -1)
 		{
-			Vector2 screenPoint = (Vector2)eventCamera.WorldToScreenPoint(point);						//convert world pos to screen pos
+			Vector2 screenPoint = eventCamera.WorldToScreenPoint(point);						//convert world pos to screen pos
 			screenPoint -= new Vector2(Screen.width / 2, Screen.height / 2);							//screen point moved by half the width and height of the screen element
 			
 			OpenOut(screenPoint, scale, time);
