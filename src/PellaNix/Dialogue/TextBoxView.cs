@@ -252,7 +252,7 @@ namespace PellaNix.Dialogue {
                 newOptionView.gameObject.SetActive(false);
             }
 
-            var optionsCount = 0;
+            var shownCount = 0;
             for (int optionIndex = 0; optionIndex < dialogueOptions.Length; ++optionIndex)
             {
                 OptionView optionView = optionViews[optionIndex];
@@ -303,14 +303,14 @@ namespace PellaNix.Dialogue {
                     };
                 }
 
-                // Only the first shown option gets initial selection; optionsCount counts shown
+                // Only the first shown option gets initial selection; shownCount counts shown
                 // options, not indices.
-                if (optionsCount == 0)
+                if (shownCount == 0)
                 {
                     optionView.Select();
                 }
 
-                optionsCount += 1;
+                shownCount += 1;
             }
 
             // The layout is rebuilt this frame, after the views were activated and given their

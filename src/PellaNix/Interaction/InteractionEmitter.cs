@@ -47,7 +47,7 @@ namespace PellaNix.Interaction
 
         private InteractionReceiver Cast(Vector3 origin, Vector3 direction, float rayTime = -1)
         {
-            InteractionReceiver rt = null;
+            InteractionReceiver receiver = null;
 
             if (castMode == RaycastMode.Raycast3D)
             {
@@ -59,15 +59,15 @@ namespace PellaNix.Interaction
                 // A negative rayTime draws the ray for one frame only.
                 Debug.DrawRay(origin, direction * obstacleCheckDist, raycastDrawColor, rayTime >= 0 ? rayTime : Time.deltaTime);
 
-                if (Physics.Raycast(origin, direction, out RaycastHit hit2, obstacleCheckDist, raycastLayer))
+                if (Physics.Raycast(origin, direction, out RaycastHit targetHit, obstacleCheckDist, raycastLayer))
                 {
                     // Only the hit transform itself is searched, so a receiver on a parent of the
                     // collider is not found.
-                    rt = hit2.transform.GetComponent<InteractionReceiver>();
+                    receiver = targetHit.transform.GetComponent<InteractionReceiver>();
                 }
             }
 
-            return rt;
+            return receiver;
         }
 
         public void Raycast(Vector3 origin, Vector3 direction, float rayTime = -1)
@@ -85,10 +85,10 @@ namespace PellaNix.Interaction
 
             // Stops at the first ray that hits a receiver, so the lowest and leftmost grid
             // position wins. The grid offsets run along transform.right/up, as the corner shift does.
-            for (int vy = 0; vy < raycastCount.x && r == null; vy++)
-                for (int hy = 0; hy < raycastCount.y && r == null; hy++)
+            for (int x = 0; x < raycastCount.x && r == null; x++)
+                for (int y = 0; y < raycastCount.y && r == null; y++)
                 {
-                    r = Cast(origin + transform.right * (raycastDelta.x * vy) + transform.up * (raycastDelta.y * hy), direction, rayTime);
+                    r = Cast(origin + transform.right * (raycastDelta.x * x) + transform.up * (raycastDelta.y * y), direction, rayTime);
                 }
 
             // Called even when nothing was hit, so the previous target gets deselected.
